@@ -9,12 +9,12 @@ namespace PcapLib
 {
     public static class DependencyOperations
     {
-        public static uint SwapEndianness(uint value)
+        public static uint SwapEndianness(this uint value)
         {
             return ((value >> 24) & 0x000000FF) | ((value >> 8) & 0x0000FF00) | ((value << 8) & 0x00FF0000) | ((value << 24) & 0xFF000000);
         }
 
-        public static uint ToBigEndian(uint value)
+        public static uint ToBigEndian(this uint value)
         {
             // Network order is big-endian, so only little-endian hosts need the swap.
             if (BitConverter.IsLittleEndian)
@@ -291,7 +291,7 @@ namespace PcapLib
             {
                 // The addition is unchecked, so a sum past 0xFFFFFFFF wraps within the last four
                 // bytes and never carries into the two prefix bytes. Example: serial 201298 gives
-                // 0x25FCF1FE + 0x31252 = 0x26002450, so the MAC is "14:B1:26:00:24:50".
+                // 0x25FCF1FE + 0x31252 = 0x26000450, so the MAC is "14:B1:26:00:04:50".
                 byte[] result = BitConverter.GetBytes(0x25FCF1FEu + NodeSerialNumber);
                 // GetBytes yields host order; the swap puts the most significant byte first so the
                 // bytes read in MAC order on a little-endian host.
