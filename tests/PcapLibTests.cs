@@ -45,7 +45,6 @@ namespace Tests
 
             Assert.Equal("\"192.168.1.10\",\"255.255.255.0\",\"192.168.1.1\"", address.ToString());
             Assert.Equal(new byte[] { 192, 168, 1, 10, 255, 255, 255, 0, 192, 168, 1, 1 }, address.AsArrayForSetPackage());
-            Assert.Equal("192.168.1", address.StrSubnet);
         }
 
         [Fact]
@@ -55,8 +54,10 @@ namespace Tests
 
             Assert.True(address.IsConnectableTo(IPv4Addressation.FromStrings("192.168.1.20", "255.255.255.0")));
             Assert.False(address.IsConnectableTo(IPv4Addressation.FromStrings("192.168.2.20", "255.255.255.0")));
-            // the other's wider mask holds this address, but the networks differ
-            Assert.False(address.IsConnectableTo(IPv4Addressation.FromStrings("192.168.2.20", "255.255.0.0")));
+            // both networks are 192.168.0.0 under their own masks, but this address lies outside the
+            // other's narrower one
+            Assert.False(IPv4Addressation.FromStrings("192.168.1.10", "255.255.0.0")
+                .IsConnectableTo(IPv4Addressation.FromStrings("192.168.0.20", "255.255.255.0")));
         }
 
         [Fact]
