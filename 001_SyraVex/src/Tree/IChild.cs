@@ -1,0 +1,9 @@
+namespace SyraVex.Tree
+{
+    /// <summary>
+    /// A node under a parent, sorted among its siblings.
+    /// </summary>
+    public interface IChild : IComparableChild
+    {
+    }
+}
