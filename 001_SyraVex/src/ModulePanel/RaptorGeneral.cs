@@ -1925,6 +1925,7 @@ namespace SyraVex.ModulePanel
                     txtRadiusCorrection.Visibility = Visibility.Hidden;
             };
             #endregion CALLBACKS
+            units.VisualItems.Add(distanceUnits);
             units.VisualItems.Add(speedUnits);
             units.VisualItems.Add(txtRadiusCorrection);
             units.Rows = row;

@@ -1,0 +1,58 @@
+namespace SyraVex
+{
+    /// <summary>
+    /// Holding registers of a module, each numbered by its name's suffix. Registers 40 to 103 hold
+    /// the eight Raptor profiles, eight registers each: current limit, speed limit and ramp.
+    /// </summary>
+    public enum REGISTER
+    {
+        RAPTOR_WORK_MODE_Mtr_Control_Flags_33 = 33,
+        RAPTOR_CURRENT_LIMIT_0_40 = 40,
+        RAPTOR_SPEED_LIMIT_0_41 = 41,
+        RAPTOR_RAMP_0_42 = 42,
+        RAPTOR_CURRENT_LIMIT_1_48 = 48,
+        RAPTOR_SPEED_LIMIT_1_49 = 49,
+        RAPTOR_RAMP_1_50 = 50,
+        RAPTOR_CURRENT_LIMIT_2_56 = 56,
+        RAPTOR_SPEED_LIMIT_2_57 = 57,
+        RAPTOR_RAMP_2_58 = 58,
+        RAPTOR_CURRENT_LIMIT_3_64 = 64,
+        RAPTOR_SPEED_LIMIT_3_65 = 65,
+        RAPTOR_RAMP_3_66 = 66,
+        RAPTOR_CURRENT_LIMIT_4_72 = 72,
+        RAPTOR_SPEED_LIMIT_4_73 = 73,
+        RAPTOR_RAMP_4_74 = 74,
+        RAPTOR_CURRENT_LIMIT_5_80 = 80,
+        RAPTOR_SPEED_LIMIT_5_81 = 81,
+        RAPTOR_RAMP_5_82 = 82,
+        RAPTOR_CURRENT_LIMIT_6_88 = 88,
+        RAPTOR_SPEED_LIMIT_6_89 = 89,
+        RAPTOR_RAMP_6_90 = 90,
+        RAPTOR_CURRENT_LIMIT_7_96 = 96,
+        RAPTOR_SPEED_LIMIT_7_97 = 97,
+        RAPTOR_RAMP_7_98 = 98,
+        RAPTOR_ENCODER_6500_106 = 106,
+        RAPTOR_FOLDBACK_CFG_Mtr_Stop_Method_108 = 108,
+        RAPTOR_ACTUAL_POSITION_111 = 111,
+        MY_UPSTREAM_FLEXZONE_SENSOR_DELAY_TIMER_112 = 112,
+        RAPTOR_KP_AT_FLASH_RAM_152 = 152,
+        RAPTOR_KP_AT_FLASH_RAM_153 = 153,
+        RAPTOR_KI_AT_FLASH_RAM_154 = 154,
+        RAPTOR_KI_AT_FLASH_RAM_155 = 155,
+        RAPTOR_CONSTANT_HOLDING_TORQUE_156 = 156,
+        RAPTOR_DIAGNOSTIC_STATUS_160 = 160,
+        RAPTOR_MOTOR_STATUS_161 = 161,
+        RAPTOR_STATUS_Motor_Status_161 = 161,
+        RAPTOR_ERRORS_162 = 162,
+        RAPTOR_STATUS_163 = 163,
+        RAPTOR_ACTUAL_MTR_CURRENT_166 = 166,
+        RAPTOR_ACTUAL_MTR_SPEED_167 = 167,
+        RIGHT_MOTOR_DIRECTION_ZPA_176 = 176,
+        MY_DOWNSTREAM_INDUCT_FORWARD_177 = 177,
+        MY_DOWNSTREAM_INDUCT_REVERSE_178 = 178,
+        MY_DOWNSTREAM_RUN_AFTER_TIMER_179 = 179,
+        MY_DOWNSTREAM_JAM_TIMER_180 = 180,
+        MY_DOWNSTREAM_T_ZONE_ACCEPT_TIME_181 = 181,
+        MY_DOWNSTREAM_SLOW_DOWN_SPEED_182 = 182
+    }
+}
