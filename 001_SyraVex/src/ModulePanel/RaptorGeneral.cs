@@ -1693,9 +1693,9 @@ namespace SyraVex.ModulePanel
                 // oldDistance is the item last reported by ValueChanged, and the conversion
                 // depends on it. The cast to ushort drops the fraction.
                 if (oldDistance == distanceUnitsMM)
-                    writer = (ushort)(Convert.ToDouble(oldArray[0]) / ratio);
+                    writer = (ushort)(Convert.ToDouble(oldArray[0]) * ratio);
                 else if (oldDistance == distanceUnitsDeg)
-                    writer = (ushort)(Convert.ToDouble(oldArray[0]) * 360 / rad);
+                    writer = (ushort)(Convert.ToDouble(oldArray[0]) * rad / 360);
 
                 if (!module.WriteRegister((int)REGISTER.RAPTOR_ACTUAL_POSITION_111, writer))
                 {
@@ -1728,9 +1728,9 @@ namespace SyraVex.ModulePanel
                 }
 
                 if (oldDistance == distanceUnitsRadians)
-                   writer = (ushort)(Convert.ToDouble(oldArray[0]) * 24 * _gearBox/ tubediam_m);
+                   writer = (ushort)(Convert.ToDouble(oldArray[0]) * tubediam_m / rad);
                 else if (oldDistance == distanceUnitsDeg)
-                    writer = (ushort)(Convert.ToDouble(oldArray[0]) * 360 / tubediam_m);
+                    writer = (ushort)(Convert.ToDouble(oldArray[0]) * tubediam_m / 360);
 
                 if (!module.WriteRegister((int)REGISTER.RAPTOR_ACTUAL_POSITION_111, writer))
                 {
@@ -1763,9 +1763,9 @@ namespace SyraVex.ModulePanel
                 }
 
                 if (oldDistance == distanceUnitsMM)
-                    writer = (ushort)(Convert.ToDouble(oldArray[0]) * tubediam_m / 360);
+                    writer = (ushort)(Convert.ToDouble(oldArray[0]) * 360 / tubediam_m);
                 else if (oldDistance == distanceUnitsRadians)
-                    writer = (ushort)(Convert.ToDouble(oldArray[0]) * rad / 360);
+                    writer = (ushort)(Convert.ToDouble(oldArray[0]) * 360 / rad);
 
                 if (!module.WriteRegister((int)REGISTER.RAPTOR_ACTUAL_POSITION_111, writer))
                 {
