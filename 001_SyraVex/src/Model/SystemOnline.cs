@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using TraceErrorsLib;
@@ -23,7 +22,7 @@ namespace SyraVex.Model
         public static DeviceInfo GetAdapterFor(string ipAddr)
         {
             NetworkInterface fallback = null;
-            UnicastIPAddressInformation fallbackInfo = null;
+            IPv4Addressation fallbackAddr = null;
             foreach (NetworkInterface ni in NetworkInterface.GetAllNetworkInterfaces())
             {
                 // mono reports the loopback adapter's state as Unknown
@@ -33,17 +32,17 @@ namespace SyraVex.Model
                 {
                     if (info.Address.AddressFamily != AddressFamily.InterNetwork || info.IPv4Mask == null)
                         continue;
-                    var target = IPv4Addressation.FromStrings(ipAddr, info.IPv4Mask.ToString());
-                    if (new IPv4Addressation(info).IsConnectableTo(target))
-                        return ToDeviceInfo(ni, info);
+                    var local = new IPv4Addressation(info);
+                    if (local.IsConnectableTo(IPv4Addressation.FromStrings(ipAddr, info.IPv4Mask.ToString())))
+                        return ToDeviceInfo(ni, local);
                     if (fallback == null && ni.NetworkInterfaceType != NetworkInterfaceType.Loopback)
                     {
                         fallback = ni;
-                        fallbackInfo = info;
+                        fallbackAddr = local;
                     }
                 }
             }
-            return fallback == null ? null : ToDeviceInfo(fallback, fallbackInfo);
+            return fallback == null ? null : ToDeviceInfo(fallback, fallbackAddr);
         }
 
         /// <summary>
@@ -87,15 +86,14 @@ namespace SyraVex.Model
             }
         }
 
-        private static DeviceInfo ToDeviceInfo(NetworkInterface ni, UnicastIPAddressInformation info)
+        /// <summary>
+        /// The address built from an adapter's address and mask holds the broadcast address as its
+        /// gateway.
+        /// </summary>
+        private static DeviceInfo ToDeviceInfo(NetworkInterface ni, IPv4Addressation address)
         {
-            byte[] ip = info.Address.GetAddressBytes();
-            byte[] mask = info.IPv4Mask.GetAddressBytes();
-            var broadcast = new byte[4];
-            for (int i = 0; i < 4; i++)
-                broadcast[i] = (byte)(ip[i] | ~mask[i]);
             var device = new DeviceInfo(ni);
-            device.UpdateIPv4(info.Address.ToString(), info.IPv4Mask.ToString(), new IPAddress(broadcast).ToString());
+            device.UpdateIPv4(address.StrIP, address.StrMask, address.StrGateway);
             return device;
         }
     }
