@@ -87,6 +87,15 @@ namespace Tests
             byte[] bytes = DependencyOperations.GetBytesFromObject(new Header { Code = 0x20, Length = 0x0102 });
 
             Assert.Equal(new byte[] { 0x20, 0x02, 0x01 }, bytes);
+
+            // a struct with a marshalled string converts too
+            Assert.Equal(Marshal.SizeOf(typeof(Named)), DependencyOperations.GetBytesFromObject(new Named { Name = "Raptor" }).Length);
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct Named
+        {
+            public string Name;
         }
 
         private class LockedList : IEnumerable<int>

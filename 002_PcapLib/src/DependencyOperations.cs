@@ -37,7 +37,7 @@ namespace PcapLib
 
         public static bool GetIPDwordLEndian(string address, out uint addressDword)
         {
-            if (!GetIPAddressBytes(address, out var addrBytes))
+            if (!GetIPAddressBytes(address, out var addrBytes) || addrBytes.Length != 4)
             {
                 addressDword = 0;
                 return false;
@@ -135,9 +135,16 @@ namespace PcapLib
             int num = Marshal.SizeOf(o);
             byte[] array = new byte[num];
             IntPtr intPtr = Marshal.AllocHGlobal(num);
-            Marshal.StructureToPtr(o, intPtr, fDeleteOld: true);
-            Marshal.Copy(intPtr, array, 0, num);
-            Marshal.FreeHGlobal(intPtr);
+            try
+            {
+                // The memory is fresh, so there is no old structure in it to destroy.
+                Marshal.StructureToPtr(o, intPtr, fDeleteOld: false);
+                Marshal.Copy(intPtr, array, 0, num);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(intPtr);
+            }
             return array;
         }
 
