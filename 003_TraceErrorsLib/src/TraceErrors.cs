@@ -66,7 +66,7 @@ namespace TraceErrorsLib
             catch (Exception) { }
         }
 
-        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string Prepare_LogLine(string message)
         {
             string msgBody = message;
@@ -81,8 +81,9 @@ namespace TraceErrorsLib
             StackTrace logTrace = new StackTrace(0, true);
             StackFrame logFrame = new StackFrame();
 
-            // prepare stack
-            logFrame = logTrace.GetFrame(1);
+            // Frame 0 is this method and frame 1 the Log method that called it, so frame 2 is
+            // the caller being logged.
+            logFrame = logTrace.GetFrame(2);
             string fileName = Path.GetFileName(logFrame.GetFileName());
             int fileLine = logFrame.GetFileLineNumber();
             string fileMethod = logFrame.GetMethod().Name;
@@ -248,6 +249,9 @@ namespace TraceErrorsLib
                     // The writer must be closed first, because the current file cannot be renamed
                     // while this process holds it open.
                     fileWriter.Close();
+                    // Its listener goes too, so a failed reopen below leaves no closed writer
+                    // that every later log call would throw on.
+                    Trace.Listeners.Clear();
                 }
 
                 // backup file paths
@@ -283,19 +287,19 @@ namespace TraceErrorsLib
                 try
                 {
                     // After this move, a new empty current file is created. If the move failed,
-                    // FileMode.Create truncates the existing file instead.
+                    // the existing file is appended to, so none of its entries are lost.
                     File.Move(cur_old, fittest_oldLog);
                 }
                 catch (Exception) { }
 
                 // reinit file path
-                fileWriter = new StreamWriter(File.Open(logFile, FileMode.Create, FileAccess.ReadWrite, FileShare.Read));
+                fileWriter = new StreamWriter(File.Open(logFile, FileMode.Append, FileAccess.Write, FileShare.Read));
                 TextWriterTraceListener listener = new TextWriterTraceListener(fileWriter);
 
                 // assign default trace output
                 Trace.AutoFlush = false;
                 Trace.IndentSize = 4;
-                // The counter restarts with the new, empty file.
+                // The counter restarts with the new file; the next check reads the real size.
                 curLog_fileSize = 0;
 
                 Trace.Listeners.Clear();
