@@ -64,8 +64,8 @@ namespace SyraVex.ModulePanel
                 set
                 {
                     // Turning the flag on negates the speed limit register on the device, so 1000
-                    // becomes 64536 (-1000). Turning it off writes nothing. The flag changes even
-                    // when the write fails.
+                    // becomes 64536 (-1000). Turning it off writes nothing. When the write fails,
+                    // the flag keeps its old value.
                     if (isCCW != value)
                     {
                         if (value)
@@ -78,6 +78,7 @@ namespace SyraVex.ModulePanel
                                 SpeedLimitProperty.Interaction.ShowError(string.Format(
                                 Application.Current.Resources["Msg_Unable_To_Write_Property"].ToString(),
                                 Application.Current.Resources["Tplgy_Direction"].ToString())); //"Tplgy_Direction" is there because of conveyor panels.
+                                value = isCCW;
                             }
                         }
 
@@ -121,6 +122,7 @@ namespace SyraVex.ModulePanel
                                 SpeedLimitProperty.Interaction.ShowError(string.Format(
                                 Application.Current.Resources["Msg_Unable_To_Write_Property"].ToString(),
                                 Application.Current.Resources["Tplgy_Direction"].ToString())); //"Tplgy_Direction" is there because of conveyor panels.
+                                value = isCW;
                             }
                         }
 
