@@ -14,7 +14,7 @@ namespace TraceErrorsLib
         private static readonly string OLDEST_LOG_FILE_NAME = "LogOldest.txt";
 
         // logs file info
-        private static readonly uint MB_8 = 1000000;
+        private static readonly uint MAX_LOG_FILE_SIZE = 1000000;
         private static StreamWriter fileWriter;
         /// <summary>
         /// Counts characters written since startup or the last rotation, not bytes. It starts at 0
@@ -40,7 +40,7 @@ namespace TraceErrorsLib
                 // check if this is first run
                 if (!File.Exists(logFile))
                 {
-                    string logsDirectory = Path.Combine(tempPath, string.Format(LOGS_FOLDER));
+                    string logsDirectory = Path.Combine(tempPath, LOGS_FOLDER);
 
                     // check if Logs folder isnt created or if it misses
                     if (!Directory.Exists(logsDirectory))
@@ -69,8 +69,6 @@ namespace TraceErrorsLib
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string Prepare_LogLine(string message)
         {
-            string msgBody = message;
-
             // prepare time
             DateTime time = DateTime.Now;
             // Day, month and second are padded to two digits and milliseconds to three, giving
@@ -79,11 +77,10 @@ namespace TraceErrorsLib
 
             // prepare trace
             StackTrace logTrace = new StackTrace(0, true);
-            StackFrame logFrame = new StackFrame();
 
             // Frame 0 is this method and frame 1 the Log method that called it, so frame 2 is
             // the caller being logged.
-            logFrame = logTrace.GetFrame(2);
+            StackFrame logFrame = logTrace.GetFrame(2);
             string fileName = Path.GetFileName(logFrame.GetFileName());
             int fileLine = logFrame.GetFileLineNumber();
             string fileMethod = logFrame.GetMethod().Name;
@@ -93,9 +90,9 @@ namespace TraceErrorsLib
             // GetFileLineNumber returns 0 when no symbol information exists, so the location is
             // written as N/A.
             if (fileLine == 0)
-                formatedMessage = string.Format("{0}\tN/A\t{1}", time_string, msgBody);
+                formatedMessage = string.Format("{0}\tN/A\t{1}", time_string, message);
             else
-                formatedMessage = string.Format("{0}\t{1} - {2}:line {3}\t{4}", time_string, fileName, fileMethod, fileLine, msgBody);
+                formatedMessage = string.Format("{0}\t{1} - {2}:line {3}\t{4}", time_string, fileName, fileMethod, fileLine, message);
 
             // terminate
             return formatedMessage + Environment.NewLine;
@@ -210,7 +207,7 @@ namespace TraceErrorsLib
             Trace.Flush();
 
             // check if log is greater than limit
-            if (curLog_fileSize > MB_8)
+            if (curLog_fileSize > MAX_LOG_FILE_SIZE)
             {
                 // InitLogs re-reads the real file size, so rotation only happens if the file on
                 // disk has reached the limit, not just the in-memory estimate.
@@ -239,7 +236,7 @@ namespace TraceErrorsLib
                     curLog_fileSize = info.Length;
 
                     // keep file while it is below the limit
-                    if (curLog_fileSize < MB_8)
+                    if (curLog_fileSize < MAX_LOG_FILE_SIZE)
                         return;
                 }
 
@@ -255,8 +252,8 @@ namespace TraceErrorsLib
                 }
 
                 // backup file paths
-                string fittest_oldestLog = Path.Combine(tempPath, string.Format("{0}\\{1}_{2}", LOGS_FOLDER, processName, OLDEST_LOG_FILE_NAME));
-                string fittest_oldLog = Path.Combine(tempPath, string.Format("{0}\\{1}_{2}", LOGS_FOLDER, processName, OLD_LOG_FILE_NAME));
+                string oldestLog = Path.Combine(tempPath, string.Format("{0}\\{1}_{2}", LOGS_FOLDER, processName, OLDEST_LOG_FILE_NAME));
+                string oldLog = Path.Combine(tempPath, string.Format("{0}\\{1}_{2}", LOGS_FOLDER, processName, OLD_LOG_FILE_NAME));
 
                 // remove oldest backup
                 try
@@ -264,14 +261,13 @@ namespace TraceErrorsLib
                     Directory.CreateDirectory(Path.Combine(tempPath, LOGS_FOLDER));
                     // File.Move fails when the destination exists, so the oldest backup is deleted
                     // before the old file is moved onto its name.
-                    File.Delete(fittest_oldestLog);
+                    File.Delete(oldestLog);
                 }
                 catch (Exception) { }
 
-                string cur_old = Path.Combine(tempPath, fittest_oldLog);
                 try
                 {
-                    File.Move(cur_old, fittest_oldestLog);
+                    File.Move(oldLog, oldestLog);
                 }
                 catch (Exception) { }
 
@@ -279,16 +275,15 @@ namespace TraceErrorsLib
                 {
                     // If the move to the oldest name failed, deleting the old file here still
                     // frees its name for the current log.
-                    File.Delete(fittest_oldLog);
+                    File.Delete(oldLog);
                 }
                 catch (Exception) { }
 
-                cur_old = logFile;
                 try
                 {
                     // After this move, a new empty current file is created. If the move failed,
                     // the existing file is appended to, so none of its entries are lost.
-                    File.Move(cur_old, fittest_oldLog);
+                    File.Move(logFile, oldLog);
                 }
                 catch (Exception) { }
 
