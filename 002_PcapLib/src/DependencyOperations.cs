@@ -132,20 +132,20 @@ namespace PcapLib
         {
             // The array length is the unmanaged marshalled size, which can differ from the managed
             // layout.
-            int num = Marshal.SizeOf(o);
-            byte[] array = new byte[num];
-            IntPtr intPtr = Marshal.AllocHGlobal(num);
+            int size = Marshal.SizeOf(o);
+            byte[] bytes = new byte[size];
+            IntPtr memory = Marshal.AllocHGlobal(size);
             try
             {
                 // The memory is fresh, so there is no old structure in it to destroy.
-                Marshal.StructureToPtr(o, intPtr, fDeleteOld: false);
-                Marshal.Copy(intPtr, array, 0, num);
+                Marshal.StructureToPtr(o, memory, fDeleteOld: false);
+                Marshal.Copy(memory, bytes, 0, size);
             }
             finally
             {
-                Marshal.FreeHGlobal(intPtr);
+                Marshal.FreeHGlobal(memory);
             }
-            return array;
+            return bytes;
         }
 
         internal static object GetObjectFromBytes(byte[] buffer, Type objType)
@@ -155,31 +155,31 @@ namespace PcapLib
             // are ignored, and a shorter buffer throws.
             if (buffer != null && buffer.Length != 0)
             {
-                IntPtr intPtr = IntPtr.Zero;
+                IntPtr memory = IntPtr.Zero;
                 try
                 {
-                    int num = Marshal.SizeOf(objType);
-                    if (num > 0)
+                    int size = Marshal.SizeOf(objType);
+                    if (size > 0)
                     {
-                        if (buffer.Length < num)
+                        if (buffer.Length < size)
                         {
                             throw new Exception($"Buffer smaller than needed for creation of object of type {objType}");
                         }
-                        intPtr = Marshal.AllocHGlobal(num);
-                        if (intPtr == IntPtr.Zero)
+                        memory = Marshal.AllocHGlobal(size);
+                        if (memory == IntPtr.Zero)
                         {
                             throw new Exception($"Couldn't allocate memory to create object of type {objType}");
                         }
-                        Marshal.Copy(buffer, 0, intPtr, num);
-                        result = Marshal.PtrToStructure(intPtr, objType);
+                        Marshal.Copy(buffer, 0, memory, size);
+                        result = Marshal.PtrToStructure(memory, objType);
                     }
                 }
                 finally
                 {
                     // The memory is freed even when the size check or the copy throws.
-                    if (intPtr != IntPtr.Zero)
+                    if (memory != IntPtr.Zero)
                     {
-                        Marshal.FreeHGlobal(intPtr);
+                        Marshal.FreeHGlobal(memory);
                     }
                 }
             }
