@@ -205,29 +205,27 @@ namespace SyraVex.ModulePanel
             // 1000, about 382 RPM.
             ConvertMMsToRPM = (double mms) => // get float: returns in RPM in input in mm/s
             {
-                double box = ((_tubeDiam + Module.RegsMap[112] / 100d) / 2);
-                return 60d / (2 * Math.PI * box) * mms;
+                double radius = ((_tubeDiam + Module.RegsMap[(int)REGISTER.MY_UPSTREAM_FLEXZONE_SENSOR_DELAY_TIMER_112] / 100d) / 2);
+                return 60d / (2 * Math.PI * radius) * mms;
             };
 
             // Inverse of ConvertMMsToRPM: 382 RPM at a 25 mm radius gives about 1000 mm/s.
             ConvertRPMToMMs = (double rpm) =>
             {
-                double box = ((_tubeDiam + Module.RegsMap[112] / 100d) / 2);
-                return box * (2 * Math.PI / 60 * rpm);
+                double radius = ((_tubeDiam + Module.RegsMap[(int)REGISTER.MY_UPSTREAM_FLEXZONE_SENSOR_DELAY_TIMER_112] / 100d) / 2);
+                return radius * (2 * Math.PI / 60 * rpm);
             };
 
             // Example: 1.1 Nm with _gearBox 10 gives 1.1 / 0.055 / 10 = 2 A.
             ConvertNmToA = (double nm) => // get float
             {
-                double present_a = nm / 0.055 / _gearBox;
-                return present_a;
+                return nm / 0.055 / _gearBox;
             };
 
             // Inverse of ConvertNmToA: 2 A with _gearBox 10 gives 1.1 Nm.
             ConvertAToNM = (double a) => // get float
             {
-                double present_nm = a * 0.055 * _gearBox;
-                return present_nm;
+                return a * 0.055 * _gearBox;
             };
         }
 
@@ -345,12 +343,12 @@ namespace SyraVex.ModulePanel
             Stopwatch sw = Stopwatch.StartNew();
             while (sw.ElapsedMilliseconds < 400)
             {
-                if (!Module.ReadRegisters((ushort)161, 1))
+                if (!Module.ReadRegisters((ushort)REGISTER.RAPTOR_STATUS_Motor_Status_161, 1))
                 {
                     Interaction.ShowError(Application.Current.Resources[keyMetric].ToString());
                     return false;
                 }
-                if ((ushort)((Module.RegsMap[161] & indicatorValue << shiftValue) >> shiftValue) == checkValue)
+                if ((ushort)((Module.RegsMap[(int)REGISTER.RAPTOR_STATUS_Motor_Status_161] & indicatorValue << shiftValue) >> shiftValue) == checkValue)
                     return true;
 
                 Thread.Sleep(50);
@@ -507,15 +505,15 @@ namespace SyraVex.ModulePanel
                 {
                     // Example: _maxRPM 4000 and _gearBox 10 give 400 RPM. At a 25 mm radius that
                     // is 25 * 2 * PI / 60 * 400, about 1047.2 mm/s.
-                    double box = _maxRPM / _gearBox;
-                    double box_mms = ((_tubeDiam + Module.RegsMap[112] / 100d) / 2) * (2 * Math.PI / 60 * box);
+                    double maxRpm = _maxRPM / _gearBox;
+                    double maxMms = ((_tubeDiam + Module.RegsMap[(int)REGISTER.MY_UPSTREAM_FLEXZONE_SENSOR_DELAY_TIMER_112] / 100d) / 2) * (2 * Math.PI / 60 * maxRpm);
 
                     toolTipTxtRaptorMaxPossibleSpeed.Text = string.Format(Application.Current.FindResource("Raptor_Maximum_Possible_Speed_In")
                               .ToString(), Application.Current.FindResource("Units_RPM").ToString())
-                        + " " + box.ToString() + Environment.NewLine +
+                        + " " + maxRpm.ToString() + Environment.NewLine +
                         string.Format(Application.Current.FindResource("Raptor_Maximum_Possible_Speed_In")
                               .ToString(), Application.Current.FindResource("Units_mm_s").ToString())
-                        + " " + box_mms.ToString("0.##");
+                        + " " + maxMms.ToString("0.##");
                 };
 
                 txtSpeedLimit.ToolTip = toolTRaptorMaxPossibleSpeed;
@@ -535,24 +533,24 @@ namespace SyraVex.ModulePanel
                     // and no warning appears.
                     double limit = _maxRPM / _gearBox;
 
-                    double limit_box;
+                    double unitLimit;
                     // Bits 7 to 9 of the motor status hold the speed unit, and 1 means mm/s. The
                     // limit is converted so it is compared in the same unit as the register.
                     bool isMmUnits = (ushort)((Module.RegsMap[(int)REGISTER.RAPTOR_STATUS_Motor_Status_161] &
                         0x0380) >> 7) == 1;
                     if (isMmUnits)
                     {
-                        limit_box = (double)(ConvertRPMToMMs(limit));
+                        unitLimit = ConvertRPMToMMs(limit);
                     }
                     else
                     {
-                        limit_box = (double)(limit);
+                        unitLimit = limit;
                     }
 
-                    if (converted > limit_box)
+                    if (converted > unitLimit)
                     {
                         // Not dependent of changing units, which isn't possible if the motor is connected
-                        lblSpeedLimitExceeded.PropertyName = "Max motor speed " + ((int)(limit_box)).ToString() + " " +  LanguageDictionary.STRING(isMmUnits? "Units_mm_s" : "Units_RPM");
+                        lblSpeedLimitExceeded.PropertyName = "Max motor speed " + ((int)(unitLimit)).ToString() + " " +  LanguageDictionary.STRING(isMmUnits? "Units_mm_s" : "Units_RPM");
                         lblSpeedLimitExceeded.Visibility = Visibility.Visible;
                         txtSpeedLimit.Foreground = COLORS.BRUSH_ERROR;
                     }
@@ -1259,8 +1257,8 @@ namespace SyraVex.ModulePanel
                 Register = REGISTER.RIGHT_MOTOR_DIRECTION_ZPA_176,
                 ReadProcessing = (value) =>
                 {
-                    double itemp = ((double)(value) / 10);
-                    return itemp.ToString("0.#");
+                    double voltage = ((double)(value) / 10);
+                    return voltage.ToString("0.#");
                 },
                 Positioning = new GridPositioning()
                 {
@@ -1281,8 +1279,8 @@ namespace SyraVex.ModulePanel
                 Register = REGISTER.MY_DOWNSTREAM_INDUCT_FORWARD_177,
                 ReadProcessing = (value) =>
                 {
-                    double itemp = ((double)(value) / 10);
-                    return itemp.ToString("0.#");
+                    double voltage = ((double)(value) / 10);
+                    return voltage.ToString("0.#");
                 },
                 Positioning = new GridPositioning()
                 {
@@ -1392,7 +1390,7 @@ namespace SyraVex.ModulePanel
 
             // Torque is RMS current minus a speed-dependent term, with both sides scaled by
             // _gearBox. Speed is converted to RPM first when the unit field is mm/s. Example: raw
-            // current 100, _gearBox 10 and 650 RPM give v 7.07 and y_int 0.32. The result is (7.07
+            // current 100, _gearBox 10 and 650 RPM give rms 7.07 and y_int 0.32. The result is (7.07
             // - 0.32) * 0.062 * 10, about 4.2 Nm.
             ComplexTextBoxProperty actualColumn2_Nm = new ComplexTextBoxProperty()
             {
@@ -1408,11 +1406,11 @@ namespace SyraVex.ModulePanel
                         ? ConvertMMsToRPM(rpm)
                         : rpm;
 
-                    double v = ((short)(current) / 14.1421356237);
+                    double rms = ((short)(current) / 14.1421356237);
                     double y_int = 0.32 * _gearBox * speed / 6500;
 
-                    double Xa_mt = (v - y_int) * 0.062 * _gearBox;
-                    return Xa_mt.ToString("0.#");
+                    double torque = (rms - y_int) * 0.062 * _gearBox;
+                    return torque.ToString("0.#");
                 },
                 Registers =
                 {
@@ -1677,11 +1675,11 @@ namespace SyraVex.ModulePanel
                 }
                 if (!WaitUnitsSet(7, 4, 0, "Raptor_Cannot_Set_Distance_Metric", "Raptor_Incompatible_Distance_Metric"))
                     return false;
-                // tubediam_m is the roller circumference, PI times the corrected diameter, and rad
+                // The roller circumference is PI times the corrected diameter, and rad
                 // is 24 * _gearBox. Example: a 50 mm diameter and _gearBox 10 give 157.08 and 240.
-                double tubediam_m = (_tubeDiam + Module.RegsMap[112] / 100d) * Math.PI;
+                double circumference = (_tubeDiam + Module.RegsMap[(int)REGISTER.MY_UPSTREAM_FLEXZONE_SENSOR_DELAY_TIMER_112] / 100d) * Math.PI;
                 double rad = 24 * _gearBox;
-                double ratio = rad / tubediam_m;
+                double ratio = rad / circumference;
 
                 ushort[] oldArray = module.ReadRegistersArray((int)REGISTER.RAPTOR_ACTUAL_POSITION_111, 1);
                 if (oldArray == null)
@@ -1693,9 +1691,9 @@ namespace SyraVex.ModulePanel
                 // oldDistance is the item last reported by ValueChanged, and the conversion
                 // depends on it. The cast to ushort drops the fraction.
                 if (oldDistance == distanceUnitsMM)
-                    writer = (ushort)(Convert.ToDouble(oldArray[0]) * ratio);
+                    writer = (ushort)(oldArray[0] * ratio);
                 else if (oldDistance == distanceUnitsDeg)
-                    writer = (ushort)(Convert.ToDouble(oldArray[0]) * rad / 360);
+                    writer = (ushort)(oldArray[0] * rad / 360);
 
                 if (!module.WriteRegister((int)REGISTER.RAPTOR_ACTUAL_POSITION_111, writer))
                 {
@@ -1716,9 +1714,8 @@ namespace SyraVex.ModulePanel
                 }
                 if (!WaitUnitsSet(7, 4, 1, "Raptor_Cannot_Set_Distance_Metric", "Raptor_Incompatible_Distance_Metric"))
                     return false;
-                double tubediam_m = (_tubeDiam + Module.RegsMap[112] / 100d) * Math.PI;
+                double circumference = (_tubeDiam + Module.RegsMap[(int)REGISTER.MY_UPSTREAM_FLEXZONE_SENSOR_DELAY_TIMER_112] / 100d) * Math.PI;
                 double rad = 24 * _gearBox;
-                double ratio = rad / tubediam_m;
 
                 ushort[] oldArray = module.ReadRegistersArray((int)REGISTER.RAPTOR_ACTUAL_POSITION_111, 1);
                 if (oldArray == null)
@@ -1728,9 +1725,9 @@ namespace SyraVex.ModulePanel
                 }
 
                 if (oldDistance == distanceUnitsRadians)
-                   writer = (ushort)(Convert.ToDouble(oldArray[0]) * tubediam_m / rad);
+                   writer = (ushort)(oldArray[0] * circumference / rad);
                 else if (oldDistance == distanceUnitsDeg)
-                    writer = (ushort)(Convert.ToDouble(oldArray[0]) * tubediam_m / 360);
+                    writer = (ushort)(oldArray[0] * circumference / 360);
 
                 if (!module.WriteRegister((int)REGISTER.RAPTOR_ACTUAL_POSITION_111, writer))
                 {
@@ -1751,9 +1748,8 @@ namespace SyraVex.ModulePanel
                 }
                 if (!WaitUnitsSet(7, 4, 2, "Raptor_Cannot_Set_Distance_Metric", "Raptor_Incompatible_Distance_Metric"))
                     return false;
-                double tubediam_m = (_tubeDiam + Module.RegsMap[112] / 100d) * Math.PI;
+                double circumference = (_tubeDiam + Module.RegsMap[(int)REGISTER.MY_UPSTREAM_FLEXZONE_SENSOR_DELAY_TIMER_112] / 100d) * Math.PI;
                 double rad = 24 * _gearBox;
-                double ratio = rad / tubediam_m;
 
                 ushort[] oldArray = module.ReadRegistersArray((int)REGISTER.RAPTOR_ACTUAL_POSITION_111, 1);
                 if (oldArray == null)
@@ -1763,9 +1759,9 @@ namespace SyraVex.ModulePanel
                 }
 
                 if (oldDistance == distanceUnitsMM)
-                    writer = (ushort)(Convert.ToDouble(oldArray[0]) * 360 / tubediam_m);
+                    writer = (ushort)(oldArray[0] * 360 / circumference);
                 else if (oldDistance == distanceUnitsRadians)
-                    writer = (ushort)(Convert.ToDouble(oldArray[0]) * 360 / rad);
+                    writer = (ushort)(oldArray[0] * 360 / rad);
 
                 if (!module.WriteRegister((int)REGISTER.RAPTOR_ACTUAL_POSITION_111, writer))
                 {
@@ -1966,16 +1962,15 @@ namespace SyraVex.ModulePanel
                 }
             };
 
-            ComplexTextBoxProperty kp = txtRegKp;
             // The text turns black again only after an accepted write.
-            kp.SetValue = (string txt) =>
+            txtRegKp.SetValue = (string txt) =>
             {
                 bool result = WriteKpKiValue(true, txt);
                 if (result)
-                    kp.Foreground = Brushes.Black;
+                    txtRegKp.Foreground = Brushes.Black;
                 return result;
             };
-            kp.UpdateValue = () => { return GetKpKiValue(true); };
+            txtRegKp.UpdateValue = () => { return GetKpKiValue(true); };
             row2++;
 
 
@@ -1992,20 +1987,19 @@ namespace SyraVex.ModulePanel
                 }
             };
 
-            ComplexTextBoxProperty ki = txtRegKi;
-            ki.SetValue = (string txt) =>
+            txtRegKi.SetValue = (string txt) =>
             {
                 bool result = WriteKpKiValue(false, txt);
                 if (result)
-                    ki.Foreground = Brushes.Black;
+                    txtRegKi.Foreground = Brushes.Black;
                 return result;
             };
-            ki.UpdateValue = () => { return GetKpKiValue(false); };
+            txtRegKi.UpdateValue = () => { return GetKpKiValue(false); };
             row2++;
             
             Regulators.Rows = row2;
-            Regulators.VisualItems.Add(kp);
-            Regulators.VisualItems.Add(ki);
+            Regulators.VisualItems.Add(txtRegKp);
+            Regulators.VisualItems.Add(txtRegKi);
 
 
             #endregion REGULATORS
@@ -2027,19 +2021,19 @@ namespace SyraVex.ModulePanel
         /// </summary>
         private bool WriteKpKiValues(ModuleBase module, float kp, float ki)
         {
-            byte[] kparr1 = BitConverter.GetBytes(kp);
-            byte[] kiarr1 = BitConverter.GetBytes(ki);
+            byte[] kpBytes = BitConverter.GetBytes(kp);
+            byte[] kiBytes = BitConverter.GetBytes(ki);
 
-            ushort[] kparr2 = { BitConverter.ToUInt16(new byte[]{kparr1[0],kparr1[1] }, 0),
-                BitConverter.ToUInt16(new byte[]{kparr1[2],kparr1[3] }, 0)};
+            ushort[] kpWords = { BitConverter.ToUInt16(new byte[]{kpBytes[0],kpBytes[1] }, 0),
+                BitConverter.ToUInt16(new byte[]{kpBytes[2],kpBytes[3] }, 0)};
 
-            ushort[] kiarr2 = { BitConverter.ToUInt16(new byte[]{kiarr1[0],kiarr1[1] }, 0),
-                BitConverter.ToUInt16(new byte[]{kiarr1[2],kiarr1[3] }, 0)};
+            ushort[] kiWords = { BitConverter.ToUInt16(new byte[]{kiBytes[0],kiBytes[1] }, 0),
+                BitConverter.ToUInt16(new byte[]{kiBytes[2],kiBytes[3] }, 0)};
 
-            ushort[] arr = new ushort[4] { kparr2[0], kparr2[1], kiarr2[0], kiarr2[1] };
+            ushort[] words = new ushort[4] { kpWords[0], kpWords[1], kiWords[0], kiWords[1] };
 
 
-            return module.WriteRegisters((ushort)REGISTER.RAPTOR_KP_AT_FLASH_RAM_152, arr);
+            return module.WriteRegisters((ushort)REGISTER.RAPTOR_KP_AT_FLASH_RAM_152, words);
         }
 
         /// <summary>
@@ -2091,21 +2085,21 @@ namespace SyraVex.ModulePanel
         /// </summary>
         private bool WriteKpKiValue(bool isKp, string txt)
         {
-            string str = isKp ? "Kp" : "Ki";
-            if (((IMsgInteraction)Interaction).PromptUser("Setting " + str + " is a dangerous operation. Are you sure?", "Are you sure?", MessageBoxImage.Question) != MessageBoxResult.Yes)
+            string name = isKp ? "Kp" : "Ki";
+            if (Interaction.PromptUser("Setting " + name + " is a dangerous operation. Are you sure?", "Are you sure?", MessageBoxImage.Question) != MessageBoxResult.Yes)
                 return true;
 
-            double? temp = Common.ParseDouble(txt);
-            if (!temp.HasValue || temp < float.MinValue || temp > float.MaxValue)
+            double? value = Common.ParseDouble(txt);
+            if (!value.HasValue || value < float.MinValue || value > float.MaxValue)
             {
-                Interaction.ShowError("Invalid value for " + str + "!");
+                Interaction.ShowError("Invalid value for " + name + "!");
                 return false;
             }
-            byte[] arr1 = BitConverter.GetBytes(Convert.ToSingle(temp.Value));
-            ushort r1 = BitConverter.ToUInt16(new byte[] { arr1[0], arr1[1] }, 0);
-            ushort r2 = BitConverter.ToUInt16(new byte[] { arr1[2], arr1[3] }, 0);
+            byte[] bytes = BitConverter.GetBytes(Convert.ToSingle(value.Value));
+            ushort r1 = BitConverter.ToUInt16(new byte[] { bytes[0], bytes[1] }, 0);
+            ushort r2 = BitConverter.ToUInt16(new byte[] { bytes[2], bytes[3] }, 0);
             if (!Module.WriteRegisters(isKp ? (ushort)REGISTER.RAPTOR_KP_AT_FLASH_RAM_152 : (ushort)REGISTER.RAPTOR_KI_AT_FLASH_RAM_154,
-            new ushort[] { r1, r2 })) { Interaction.ShowError("Could not write " + str + "!"); return false; }
+            new ushort[] { r1, r2 })) { Interaction.ShowError("Could not write " + name + "!"); return false; }
             return true;
         }
 
@@ -2188,18 +2182,18 @@ namespace SyraVex.ModulePanel
         public bool SetMotorInfoFromTelnet()
         {
 
-            string str;
-            if (Module.GetRaptorTelnetInfo(out str) && !str.Contains("No actuator attached"))
+            string info;
+            if (Module.GetRaptorTelnetInfo(out info) && !info.Contains("No actuator attached"))
             {
                 Regex regGear = new Regex(@"Gear:\d+\.\d+");
                 Regex regDiameter = new Regex(@"diameter:\d+\.\d+");
                 Regex regRPM = new Regex(@"rateRPM:\d+");
 
-                Match matchGear = regGear.Match(str);
-                Match matchDiameter = regDiameter.Match(str);
-                Match matchRPM = regRPM.Match(str);
+                Match matchGear = regGear.Match(info);
+                Match matchDiameter = regDiameter.Match(info);
+                Match matchRPM = regRPM.Match(info);
 
-                Match matchPeakCur = new Regex(@"peakCur:\d+\.\d+").Match(str);
+                Match matchPeakCur = new Regex(@"peakCur:\d+\.\d+").Match(info);
 
                 // Without peakCur, maxCurrLimA keeps its previous value. A peakCur that fails to
                 // convert ends the call before the other fields are read.
@@ -2217,7 +2211,7 @@ namespace SyraVex.ModulePanel
                     catch (Exception ex)
                     {
                         TraceErrors.LogE(String.Format("Convert to double peakCur {0} exc. from {1}. Exception is: {2}",
-                            matchPeakCur.Value != null ? matchPeakCur.Value : "N/A", str, ex));
+                            matchPeakCur.Value != null ? matchPeakCur.Value : "N/A", info, ex));
                         return false;
                     }
                 }
@@ -2234,7 +2228,7 @@ namespace SyraVex.ModulePanel
                     {
                         TraceErrors.LogE(String.Format("Convert to double {0} && {1} && {2} exc. from {3}. Exception is: {4}",
                             matchGear.Value != null ? matchGear.Value : "N/A", matchDiameter.Value != null ? matchDiameter.Value : "N/A",
-                            matchRPM.Value != null ? matchRPM.Value : "N/A", str, ex));
+                            matchRPM.Value != null ? matchRPM.Value : "N/A", info, ex));
                         return false;
                     }
 
@@ -2267,9 +2261,9 @@ namespace SyraVex.ModulePanel
                     // ReadProcessing returns the magnitude as text and also refreshes the warning
                     // label and direction flags. WriteProcessing then puts the CCW sign back.
                     newSpeedLim = ConvertMMsToRPM(Convert.ToDouble(
-                        speedLim.ReadProcessing(Module.RegsMap[Convert.ToInt16(speedLim.IRegister)])));
+                        speedLim.ReadProcessing(Module.RegsMap[speedLim.IRegister])));
                     newRamp = ConvertMMsToRPM(
-                        Convert.ToDouble(Module.RegsMap[Convert.ToInt16(ramp.IRegister)]));
+                        Module.RegsMap[ramp.IRegister]);
                     // Results are clamped to maxSpeed and maxRamp and truncated to whole units.
                     writer[0] = speedLim.WriteProcessing(newSpeedLim >= maxSpeed ? (ushort)maxSpeed : (ushort)newSpeedLim);
                     writer[1] = newRamp >= maxRamp ? (ushort)maxRamp : (ushort)newRamp;
@@ -2277,9 +2271,9 @@ namespace SyraVex.ModulePanel
                 else
                 {
                     newSpeedLim = ConvertRPMToMMs(
-                        Convert.ToDouble(speedLim.ReadProcessing(Module.RegsMap[Convert.ToInt16(speedLim.IRegister)])));
-                    newRamp = ConvertRPMToMMs(Convert.ToDouble(
-                        Module.RegsMap[Convert.ToInt16(ramp.IRegister)]));
+                        Convert.ToDouble(speedLim.ReadProcessing(Module.RegsMap[speedLim.IRegister])));
+                    newRamp = ConvertRPMToMMs(
+                        Module.RegsMap[ramp.IRegister]);
                     writer[0] = speedLim.WriteProcessing(newSpeedLim >= maxSpeed ? (ushort)maxSpeed : (ushort)newSpeedLim);
                     writer[1] = newRamp >= maxRamp ? (ushort)maxRamp : (ushort)newRamp;
                 }
