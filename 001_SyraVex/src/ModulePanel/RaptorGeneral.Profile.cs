@@ -70,9 +70,8 @@ namespace SyraVex.ModulePanel
                     {
                         if (value)
                         {
-                            var reg = SpeedLimitProperty;
-                            var address = reg.IRegister;
-                            var converted = (ushort)((short)SpeedLimitProperty.ModuleTab.Module.RegsMap[(int)reg.IRegister] * -1);
+                            var address = SpeedLimitProperty.IRegister;
+                            var converted = (ushort)((short)SpeedLimitProperty.ModuleTab.Module.RegsMap[address] * -1);
                             if (!SpeedLimitProperty.ModuleTab.Module.WriteRegister(address, converted))
                             {
                                 SpeedLimitProperty.Interaction.ShowError(string.Format(
@@ -114,9 +113,8 @@ namespace SyraVex.ModulePanel
                     {
                         if (value)
                         {
-                            var reg = SpeedLimitProperty;
-                            var address = reg.IRegister;
-                            var converted = (ushort)((short)SpeedLimitProperty.ModuleTab.Module.RegsMap[(int)reg.IRegister] * -1);
+                            var address = SpeedLimitProperty.IRegister;
+                            var converted = (ushort)((short)SpeedLimitProperty.ModuleTab.Module.RegsMap[address] * -1);
                             if (!SpeedLimitProperty.ModuleTab.Module.WriteRegister(address, converted))
                             {
                                 SpeedLimitProperty.Interaction.ShowError(string.Format(
