@@ -89,18 +89,16 @@ namespace SyraVex.Model
 
         public bool InitialRead()
         {
-            var moduleList = Children;
             // With no children there is nothing to read, which counts as success.
-            if (!moduleList.Any())
+            if (!Children.Any())
             {
                 return true;
             }
             var success = true;
             var mre = new ManualResetEventWrapper(false);
-            var counter = Children.Count;
             // One Set per queued item, matching the child count set here.
-            mre.SetCounter(counter);
-            foreach (var module in moduleList)
+            mre.SetCounter(Children.Count);
+            foreach (var module in Children)
             {
                 ThreadPool.QueueUserWorkItem((_) =>
                         {
